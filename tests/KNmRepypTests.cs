@@ -18,12 +18,13 @@ namespace Tests
         private static int g_ultimoPuerto = 18400;
 
         private readonly int g_puerto = Interlocked.Increment(ref g_ultimoPuerto);
-        private readonly string g_proveedor = "Proveedor" + g_ultimoPuerto;
+        private readonly string g_proveedor;
         private ServiceHost g_host;
         private object g_ownerData = "";
 
         public KNmRepypTests()
         {
+            g_proveedor = "Proveedor" + g_puerto;
             g_host = Servicio.Abrir(g_puerto);
         }
 
