@@ -82,9 +82,8 @@ namespace KNmRepypBD
             }
             catch (TimeoutException oE)
             {
-                InicializaServer();
-                object ObjRetorn = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (ObjRetorn == null) ? System.DBNull.Value : ObjRetorn;
+                // A timeout is not retried: the server may already have applied the delta.
+                throw new COMException(oE.GetType().FullName + Message);
             }
             catch (Exception oE)
             { throw new COMException(oE.GetType().FullName + oE.Message); }
@@ -222,7 +221,7 @@ namespace KNmRepypBD
 
         /// <summary>
         /// Stores both values so that InicializaServer can rebuild the channel with them. This
-        /// replaces this.com without closing the previous channel.
+        /// aborts the previous channel, releasing its connection, and replaces this.com.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
@@ -233,6 +232,10 @@ namespace KNmRepypBD
             // channel; after a reconnect, server-side state from the old session is gone until
             // ProgramLogin runs again.
             ServiceWrapper<IKNmRepypWCF> prueba = new ServiceWrapper<IKNmRepypWCF>(valueA, valueB);
+            if (this.com != null)
+            {
+                ((System.ServiceModel.IClientChannel)this.com).Abort();
+            }
             this.com = prueba.Channel;
         }
 
@@ -385,8 +388,8 @@ namespace KNmRepypBD
             { throw new COMException(oE.Message); }
             catch (CommunicationException oE)
             {
-                // EjecutarSQL retries once after both a connection failure and a timeout, like
-                // AS_ApplyUpdates and AS_GetRecords.
+                // EjecutarSQL retries once after a connection failure, like AS_ApplyUpdates and
+                // AS_GetRecords.
                 InicializaServer();
                 object[] _data_in = (object[])pDataIN;
                 object[] OData_out;
@@ -397,13 +400,8 @@ namespace KNmRepypBD
             }
             catch (TimeoutException oE)
             { 
-                InicializaServer();
-                object[] _data_in = (object[])pDataIN;
-                object[] OData_out;
-                int LvarRetorn = this.com.EjecutarSQL(_data_in, out OData_out, out pStError);
-                pDataOUT = OData_out;
-
-                return LvarRetorn;
+                // A timeout is not retried: the server may still be executing the statement.
+                throw (new COMException(oE.GetType().FullName + "  " + Message));
             }
             catch (Exception oE)
             { throw new COMException(oE.GetType().FullName + "  " + oE.Message); }            

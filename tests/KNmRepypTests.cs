@@ -223,25 +223,26 @@ namespace Tests
             Assert.Equal(1, LvarRecsOut);
         }
 
+        /// <summary>
+        /// Under Mono a cut shows on the next call as a TimeoutException. A timed-out call may
+        /// already have run on the server, so EjecutarSQL and AS_ApplyUpdates don't send it again.
+        /// </summary>
         [Fact]
-        public void Tras_un_corte_EjecutarSQL_reconecta_repite_el_login_y_responde()
+        public void Tras_un_timeout_Generic_EjecutarSQL_y_AS_ApplyUpdates_dan_COMException_de_inactividad()
         {
-            KNmRepyp LvarServidor = Conectar();
+            KNmRepyp LvarGeneric = Conectar();
+            KNmRepyp LvarSQL = Conectar();
+            KNmRepyp LvarUpdates = Conectar();
             CortarConexion();
+            string LvarInactividad = "El tiempo de inactividad ha sido superado";
             object LvarDataOut;
             string LvarError;
-            Assert.Equal(0, LvarServidor.EjecutarSQL(new object[] { "select 1" }, out LvarDataOut, out LvarError));
-            Assert.Equal(new object[] { "select 1" }, LvarDataOut);
-        }
-
-        [Fact]
-        public void Tras_un_corte_Generic_da_COMException_de_inactividad()
-        {
-            KNmRepyp LvarServidor = Conectar();
-            CortarConexion();
-            object LvarDataOut;
-            COMException LvarError = Assert.Throws<COMException>(() => LvarServidor.Generic(new object[] { "x" }, out LvarDataOut));
-            Assert.Contains("El tiempo de inactividad ha sido superado", LvarError.Message);
+            int LvarErrores;
+            Assert.Contains(LvarInactividad, Assert.Throws<COMException>(() => LvarGeneric.Generic(new object[] { "x" }, out LvarDataOut)).Message);
+            Assert.Contains(LvarInactividad, Assert.Throws<COMException>(() => LvarSQL.EjecutarSQL(new object[] { "select 1" }, out LvarDataOut, out LvarError)).Message);
+            Assert.Contains(LvarInactividad, Assert.Throws<COMException>(() => LvarUpdates.AS_ApplyUpdates(g_proveedor, "registro", 0, out LvarErrores, ref g_ownerData)).Message);
+            int LvarRecsOut;
+            Assert.Empty(Leer(Conectar(), -1, out LvarRecsOut));
         }
 
         [Fact]
