@@ -11,7 +11,7 @@ namespace KNmRepypBD
     [Guid("03E350B8-CEC3-4BFA-BEA3-5F7B2EE3CBE9")]
     public interface IKNmRepyp
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -42,15 +42,15 @@ namespace KNmRepypBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
 
         private void InicializaServer() { 
 
             // Relies on Set_Appserver and ProgramLogin having run at least once; before that the
             // stored address values and login input are null.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // Only a result of 1 counts as a failed login. ProgramLogin returns 0 when the
             // connection or timeout fails, so a reconnect that cannot reach the server goes on to
             // the retry, which fails there instead.
@@ -223,20 +223,20 @@ namespace KNmRepypBD
         /// Stores both values so that InicializaServer can rebuild the channel with them. This
         /// aborts the previous channel, releasing its connection, and replaces this.com.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_servidor = pStServidor;
+            this.g_puerto = pStPuerto;
             
             // The service contract requires a session, so every call goes through this single
             // channel; after a reconnect, server-side state from the old session is gone until
             // ProgramLogin runs again.
-            ServiceWrapper<IKNmRepypWCF> prueba = new ServiceWrapper<IKNmRepypWCF>(valueA, valueB);
+            ServiceWrapper<IKNmRepypWCF> LvarServicio = new ServiceWrapper<IKNmRepypWCF>(pStServidor, pStPuerto);
             if (this.com != null)
             {
                 ((System.ServiceModel.IClientChannel)this.com).Abort();
             }
-            this.com = prueba.Channel;
+            this.com = LvarServicio.Channel;
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)

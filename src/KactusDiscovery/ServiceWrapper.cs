@@ -10,17 +10,17 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Builds the client channel of the contract T to the application server: net.tcp on the host
-    /// valueA and the port valueB, with the contract's name as the path.
+    /// pStServidor and the port pStPuerto, with the contract's name as the path.
     /// </summary>
     public class ServiceWrapper<T>
     {
         private T channel;
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string pStServidor, string pStPuerto)
         {
             // The contract requires a session, which the net.tcp binding carries.
             NetTcpBinding LvarBinding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress LvarDireccion = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            EndpointAddress LvarDireccion = new EndpointAddress("net.tcp://" + pStServidor + ":" + pStPuerto + "/" + typeof(T).Name);
             ChannelFactory<T> LvarFabrica = new ChannelFactory<T>(LvarBinding, LvarDireccion);
             TiposConocidos.Aplicar(LvarFabrica.Endpoint.Contract);
             this.channel = LvarFabrica.CreateChannel();
