@@ -322,9 +322,9 @@ namespace KNmRepypBD
         {
             try
             {
-                object[] __arrPrograma = (object[])pArrPrograma;
+                object[] _arrPrograma = (object[])pArrPrograma;
                 object[] _data_out;
-                this.com.BuscarPathProgramaArreglo(__arrPrograma, pStParams, pStTipUsua, pStCodUsua, out _data_out);
+                this.com.BuscarPathProgramaArreglo(_arrPrograma, pStParams, pStTipUsua, pStCodUsua, out _data_out);
                 pDataOUT = _data_out;
             }
             catch (FaultException oE)
@@ -378,9 +378,9 @@ namespace KNmRepypBD
             try
             {
                 object[] _data_in = (object[])pDataIN;
-                object[] OData_out;
-                int LvarRetorn = this.com.EjecutarSQL(_data_in, out OData_out, out pStError);
-                pDataOUT = OData_out;
+                object[] _data_out;
+                int LvarRetorn = this.com.EjecutarSQL(_data_in, out _data_out, out pStError);
+                pDataOUT = _data_out;
                 
                 return LvarRetorn;
             }
@@ -392,9 +392,9 @@ namespace KNmRepypBD
                 // AS_GetRecords.
                 InicializaServer();
                 object[] _data_in = (object[])pDataIN;
-                object[] OData_out;
-                int LvarRetorn = this.com.EjecutarSQL(_data_in, out OData_out, out pStError);
-                pDataOUT = OData_out;
+                object[] _data_out;
+                int LvarRetorn = this.com.EjecutarSQL(_data_in, out _data_out, out pStError);
+                pDataOUT = _data_out;
 
                 return LvarRetorn;
             }
