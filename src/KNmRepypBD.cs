@@ -342,9 +342,7 @@ namespace KNmRepypBD
             try
             {
                 object[] _data_in = (object[])pDataIN;
-                int LvarRetorn = this.com.GenerarRMT(_data_in);
-
-                return LvarRetorn;
+                return this.com.GenerarRMT(_data_in);
             }
             catch (FaultException oE)
             { throw new COMException(oE.Message); }
