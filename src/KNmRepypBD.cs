@@ -421,7 +421,7 @@ namespace KNmRepypBD
                 }
                 else
                 {
-                    ((System.ServiceModel.ICommunicationObject)(System.ServiceModel.IClientChannel)(this.com)).Close();
+                    ((System.ServiceModel.IClientChannel)this.com).Close();
                 }
             }
         }
